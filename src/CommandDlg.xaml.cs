@@ -62,7 +62,7 @@ namespace BatteryCapa
             stSpeak.Content = Properties.Resources.T_Message;
             stSpeak.FontSize = Properties.Settings.Default.DlgTipSize;
             speak.ToolTip = stSpeak;
-            speak.DataContext = new b<object, object>(FindResource("VoiceOn"), FindResource("VoiceOff"));
+            speak.DataContext = new { BtnCheckedSource = FindResource("VoiceOn"), BtnNotCheckedSource = FindResource("VoiceOff") };
             speak.IsCollapsed = !App.VTalk.Enable;
             speak.IsEnabled = App.VTalk.Enable;
 
@@ -70,7 +70,7 @@ namespace BatteryCapa
             stListen.Content = Properties.Resources.T_Update;
             stListen.FontSize = Properties.Settings.Default.DlgTipSize;
             listen.ToolTip = stListen;
-            listen.DataContext = new b<object, object>(FindResource("MicOn"), FindResource("MicOff"));
+            listen.DataContext = new { BtnCheckedSource = FindResource("MicOn"), BtnNotCheckedSource = FindResource("MicOff") };
             listen.IsCollapsed = !App.VListen.Enable;
             listen.IsEnabled = App.VListen.Enable;
 

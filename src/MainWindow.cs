@@ -812,7 +812,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
    // charger connected status
    if(per==100) {
 	// At 100 percent the "charge complete" text replaces any time estimate.
-	ret=Properties.Resources.ChargeOK;
+	ret=String.Format(Properties.Resources.ChargeOK,per);
    }
   } else { // battery status
    // watts is negative while discharging, so the sign is flipped to keep the result positive; for

@@ -378,7 +378,7 @@ namespace BatteryCapa
                 {
                     if (msg)
                     {
-                        MsgBox.Show(this, string.Format(Properties.Resources.E_LevelLo, maxWarning), Properties.Resources.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                        MsgBox.Show(this, string.Format(Properties.Resources.E_LevelHi, maxWarning, val), Properties.Resources.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                         warLevel.Focus();
                     }
                     return false;
@@ -398,7 +398,7 @@ namespace BatteryCapa
                 {
                     if (msg)
                     {
-                        MsgBox.Show(this, string.Format(Properties.Resources.E_LevelHi, minWarning), Properties.Resources.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                        MsgBox.Show(this, string.Format(Properties.Resources.E_LevelLo, minWarning, val), Properties.Resources.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                         warLevel.Focus();
                     }
                     return false;

@@ -66,7 +66,7 @@ namespace BatteryCapa.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 推定時間.
+        ///   Looks up a localized string similar to 推定時間 {0}.
         /// </summary>
         public static string BatteryTime {
             get {
@@ -111,7 +111,7 @@ namespace BatteryCapa.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to レベル.
+        ///   Looks up a localized string similar to レベル {0}%.
         /// </summary>
         public static string ChargPar {
             get {
@@ -210,7 +210,7 @@ namespace BatteryCapa.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 最小値は{0}にしてください.
+        ///   Looks up a localized string similar to 値は1から100までにしてください.
         /// </summary>
         public static string E_MinLevel {
             get {
@@ -328,7 +328,7 @@ namespace BatteryCapa.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 持続時間.
+        ///   Looks up a localized string similar to 持続時間 {0}.
         /// </summary>
         public static string LifeTime {
             get {
