@@ -1,7 +1,6 @@
 // Stand-in for the maker's NotifyIconMsg library (not available): tray icon through Windows Forms NotifyIcon with a WPF menu.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -24,10 +23,6 @@ namespace NotifyIconMsg
         private const int MaxText = 127;
 
         private readonly Forms.NotifyIcon _icon = new Forms.NotifyIcon();
-
-        [DllImport("user32.dll")]
-        [return: MarshalAs(UnmanagedType.Bool)]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
 
         public NotifyIconEx(Uri icon, string text, ContextMenu menu)
         {
@@ -100,7 +95,7 @@ namespace NotifyIconMsg
             // The menu's popup must be the foreground window, or a click elsewhere does not close it.
             if (PresentationSource.FromVisual(ContextMenu) is HwndSource source)
             {
-                SetForegroundWindow(source.Handle);
+                ControlLibrary.NativeMethods.SetForegroundWindow(source.Handle);
             }
         }
     }
