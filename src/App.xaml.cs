@@ -174,7 +174,7 @@ namespace BatteryCapa
         // Update list of voice commands
         public static bool UpdateCommand(string[] vCmd)
         {
-            if (0 == TalkList.Count)
+            if (null == TalkList || 0 == TalkList.Count)
             {
                 return false;
             }

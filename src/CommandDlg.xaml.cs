@@ -99,7 +99,7 @@ namespace BatteryCapa
         }
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            Close();
+            CancelBtn_Click(sender, e);
         }
 
         public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)

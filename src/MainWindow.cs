@@ -109,7 +109,7 @@ public partial class MainWindow : Window {
    case 1: wave.Minimize(true);break; // SIZE_MINIMIZED
    case 2: break; // SIZE_MAXIMIZED
    }
-   handled=true;
+   // Left unhandled, so the window's own handler still updates WindowState.
   }
   // Color change processing
   if(_Theme.CheckTheme(this,msg,lParam,false)) {
@@ -118,7 +118,7 @@ public partial class MainWindow : Window {
    handled=true;
   }
 
-  // Zero is returned even when handled, as WM_SIZE and the theme messages expect.
+  // Zero is returned even when handled, as the theme messages expect.
   return IntPtr.Zero;
  }
 #endregion
@@ -826,10 +826,10 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
 
  /// <summary>Second conversion time</summary>
  string TimeString(int seconds) {
-  // Only Hours and Minutes are read, so whole days are dropped; 90000 s (25 h) shows as 1 hour 0
-  // minutes. Seconds above int range or below zero are not guarded here.
+  // Whole hours include whole days, so 90000 s (25 h) shows as 25 hours 0 minutes. Seconds above
+  // int range or below zero are not guarded here.
   TimeSpan ts=new TimeSpan(0,0,seconds);
-  int	hours=ts.Hours;
+  int	hours=(int)ts.TotalHours;
   int	minutes=ts.Minutes;
   // Below one hour, only the minutes text is shown.
   if(hours==0) {

@@ -111,7 +111,7 @@ namespace BatteryCapa
 
         private void Close_Click(object sender, RoutedEventArgs e)
         {
-            Close();
+            CancelBtn_Click(sender, e);
         }
 
         public System.Windows.Controls.Primitives.CustomPopupPlacement[]

@@ -34,7 +34,7 @@ namespace BatteryCapa.Properties
             get { return tipSize; }
             set
             {
-                if (value < MaxTipSize && MinTipSize < value)
+                if (value <= MaxTipSize && MinTipSize <= value)
                 {
                     SetProperty(ref tipSize, value);
                 }
@@ -46,7 +46,7 @@ namespace BatteryCapa.Properties
             get { return dlgtipSize; }
             set
             {
-                if (value < MaxTipSize && MinTipSize < value)
+                if (value <= MaxTipSize && MinTipSize <= value)
                 {
                     SetProperty(ref dlgtipSize, value);
                 }
@@ -165,8 +165,9 @@ namespace BatteryCapa.Properties
                     xwWriter.WriteEndElement();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MsgBox.Show(App.Current.MainWindow, ex.Message, Resources.Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
             }
         }
 
