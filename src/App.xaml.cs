@@ -245,7 +245,7 @@ namespace BatteryCapa
             VerInfo.Title = BatteryCapa.Properties.Resources.Title + " Version " + VerInfo.VersionStr;
             VerInfo.VectorUrl = VUrl;
             VerInfo.Copyright = "Copyright 2022-2025.";
-            VerInfo.IconImage = new BitmapImage(new Uri($"{_moduleIcon}"));
+            VerInfo.IconImage = new BitmapImage(new Uri(_moduleIcon));
 
             var dlg = new AboutDialog(VerInfo);
             dlg.Show3(hwnd);

@@ -80,7 +80,7 @@ namespace BatteryCapa
         private void CommandDlg_Loaded(object sender, RoutedEventArgs e)
         {
             _Theme.Setup(this, false, true, true);
-            HwndSource.FromHwnd(Handle).AddHook(new HwndSourceHook(WndProc));
+            HwndSource.FromHwnd(Handle).AddHook(WndProc);
 
             // Turn voice commands back on
             if (!App.VListen.Active)
@@ -104,9 +104,8 @@ namespace BatteryCapa
 
         public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)
         {
-            CustomPopupPlacement placement1 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplaces = new CustomPopupPlacement[] { placement1 };
-            return ttplaces;
+            CustomPopupPlacement placement = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical);
+            return new CustomPopupPlacement[] { placement };
         }
 
         private void ShowContextMenu()

@@ -67,7 +67,7 @@ public partial class MainWindow : Window {
 
   // Timer initialization
   _timer.Interval=new TimeSpan(0,3,0);
-  _timer.Tick+=(s,e) => timer_Tick(s,e);
+  _timer.Tick+=timer_Tick;
   _timer.Start();
   // Delay check
   _delay.Interval=new TimeSpan(0,0,30);
@@ -128,7 +128,7 @@ public partial class MainWindow : Window {
 // Build a tray context menu
 ContextMenu TrayMenu() {
  ContextMenu menu=new ContextMenu();
- menu.Opened+=new RoutedEventHandler(Tray_MenuOpening);
+ menu.Opened+=Tray_MenuOpening;
 
  MenuItem item;
  item=new MenuItem();
@@ -563,7 +563,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
   isthdd.Identifier=StockIconIdentifier.Warning;
   isthdd.Small=false; isthdd.LinkOverlay=false; isthdd.Selected=false;
 
-  icon.Source=isthdd.Bitmap as BitmapSource; icon.Width=icon.Height=32;
+  icon.Source=isthdd.Bitmap; icon.Width=icon.Height=32;
   this.Width=icon.Width; this.Height=icon.Height;
   wave.Visibility=Visibility.Hidden;
   stop.Visibility=Visibility.Visible;
@@ -641,7 +641,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
    App.VListen.SetState(false);
    // Recognition is paused for 3000 ms so the engine does not take the spoken text as a command; a
    // new one-shot timer is created on each call.
-   DispatcherTimer timer=new DispatcherTimer() { Interval=TimeSpan.FromMilliseconds(30*100) }; timer.Start();
+   DispatcherTimer timer=new DispatcherTimer() { Interval=TimeSpan.FromMilliseconds(3000) }; timer.Start();
    timer.Tick+=(s,a) => { timer.Stop(); App.VListen.SetState(true); };
   }
   // Read aloud perform
@@ -664,14 +664,13 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
      Offline: battery
      Unknown: indeterminate */
 
-  bool cond=true;
   string pwr=Properties.Resources.Unknown;
   _power=SystemInformation.PowerStatus.PowerLineStatus;
   switch(_power) {
   case PowerLineStatus.Online: //< AC power
    pwr=Properties.Resources.ACPower;
    // Error check
-   if(BatteryCheck()<0 & cond) {
+   if(BatteryCheck()<0) {
 	wave.Visibility=Visibility.Hidden;
 	stop.Visibility=Visibility.Visible;
 	icon.Source=new BitmapImage(new Uri("pack://application:,,,/Resources/AcPower.ico"));
@@ -784,8 +783,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
   // case as discharging.
   watts=40;
 
-  BatteryReport report;
-  report=Battery.AggregateBattery.GetReport();
+  BatteryReport report=Battery.AggregateBattery.GetReport();
   // Leaves per at -1, and AggBattery_ReportUpdated returns on that value without touching the
   // display.
   if(report.Status==Windows.System.Power.BatteryStatus.NotPresent) return String.Empty;

@@ -101,7 +101,7 @@ namespace BatteryCapa
 
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, (nint)Win32API.SC_MOVE, IntPtr.Zero);
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, Win32API.SC_MOVE, IntPtr.Zero);
         }
 
         private void Version_Click(object sender, RoutedEventArgs e)

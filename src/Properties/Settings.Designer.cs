@@ -110,7 +110,7 @@ namespace BatteryCapa.Properties
             // XmlWriterオブジェクト作成
             System.Xml.XmlWriterSettings xwSettings = new System.Xml.XmlWriterSettings();
             xwSettings.Indent = true;
-            xwSettings.IndentChars = ("    ");
+            xwSettings.IndentChars = "    ";
             string strPath = System.IO.Path.Combine(App.WorkPath, _strFileName);
 
             try
