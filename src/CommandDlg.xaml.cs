@@ -91,7 +91,7 @@ namespace BatteryCapa
 
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            Win32API.SendMessage(Handle, 0x0112, new IntPtr(0xf012), IntPtr.Zero);
+            Win32API.SendMessage(Handle, Win32API.WM_SYSCOMMAND, new IntPtr(0xf012), IntPtr.Zero);
         }
         private void Version_Click(object sender, RoutedEventArgs e)
         {

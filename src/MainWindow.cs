@@ -58,7 +58,7 @@ public partial class MainWindow : Window {
   MouseLeftButtonDown+=(s,e) => DragMove();
 
   // Tray notify
-  _notify=new NotifyIconEx(new Uri("pack://application:,,,/Resources/BatteryCapa.ico"), Title,TrayMenu());
+  _notify=new NotifyIconEx(new Uri(App._moduleIcon), Title,TrayMenu());
 
   // Battery capacity change event registration
   AggBattery.ReportUpdated+=AggBattery_ReportUpdated;
