@@ -134,12 +134,12 @@ namespace BatteryCapa
                 EventListen(sender, e.Text);
                 return;
             }
-            var id = ComdList.FirstOrDefault(s => s.Value == e.Text);
-            if (string.IsNullOrEmpty(id.Value))
+            var entry = ComdList.FirstOrDefault(s => s.Value == e.Text);
+            if (string.IsNullOrEmpty(entry.Value))
             {
                 return;
             }
-            var KeyValue = id.Key;
+            var KeyValue = entry.Key;
             var BaseText = e.Text;
 
             if (!(Current.MainWindow is MainWindow main))

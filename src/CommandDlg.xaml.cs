@@ -187,8 +187,8 @@ namespace BatteryCapa
         // Voice command event processing
         private void App_EventListen(object sender, string text)
         {
-            var txt = App.ComdList.FirstOrDefault(s => s.Value == text);
-            if (string.IsNullOrEmpty(txt.Value))
+            var entry = App.ComdList.FirstOrDefault(s => s.Value == text);
+            if (string.IsNullOrEmpty(entry.Value))
             {
                 MsgBox.PopupTip(this, "NG", Colors.Red, Colors.AntiqueWhite, PlacementMode.Center, 2000, Properties.Settings.Default.DlgTipSize);
                 return;

@@ -390,7 +390,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
   if(_timer.IsEnabled) _timer.Stop();
 
   // Current battery capacity
-  double param=Visibility.Visible==wave.Visibility ? wave.Progress : 100;
+  double progress=Visibility.Visible==wave.Visibility ? wave.Progress : 100;
   // External demand wait message
   MainWindow.Warning=true;
 
@@ -398,7 +398,7 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
   Display();
 
   // Setting dialog
-  SettingDlg dlg=new SettingDlg(param){ Owner=this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+  SettingDlg dlg=new SettingDlg(progress){ Owner=this, WindowStartupLocation = WindowStartupLocation.CenterOwner };
   dlg.ShowDialog();
 
   // Activate check
@@ -497,12 +497,12 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
 
  #region Composite graph processing
  /// <summary>Composite graph update and warning operation</summary>
- void Progress(int fc) {
+ void Progress(int per) {
   // Color setting
-  Color col=fc <= Settings.Default.MinLevel ? Settings.Default.WarningCL : Settings.Default.WarningCH;
+  Color col=per <= Settings.Default.MinLevel ? Settings.Default.WarningCL : Settings.Default.WarningCH;
 
   // Batteries and surrounding composites display
-  Progress(fc,
+  Progress(per,
    Settings.Default.MinLevel,Settings.Default.MaxLevel,
    col,
    Settings.Default.WaveColor,Settings.Default.RingColor,Settings.Default.TextColor,
@@ -510,12 +510,12 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
  }
 
  /// <summary>Composite graph update and warning operation</summary>
- public void Progress(int fc,int min,int max,Color warningCL,Color waveColor,Color ringColor,Color textColor,bool test=false) {
-  wave.Progress=fc;
+ public void Progress(int per,int min,int max,Color warningCL,Color waveColor,Color ringColor,Color textColor,bool test=false) {
+  wave.Progress=per;
 
   // Low detection
-  _lowLevel=(fc <= min);
-  bool highLevel=max <= fc;
+  _lowLevel=(per <= min);
+  bool highLevel=max <= per;
   bool warningLevel=_lowLevel || highLevel;
 
   // Warning display when warning ratio is exceeded
@@ -524,17 +524,17 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
    wave.RingColor=warningCL;
    // Below 35 percent the text sits over a mostly empty background, so the warning color itself is
    // used; above that the inverted color keeps it readable against the wave.
-   wave.TextColor=(fc < 35) ? warningCL : ColorCheck.Inverted(warningCL);
+   wave.TextColor=(per < 35) ? warningCL : ColorCheck.Inverted(warningCL);
 
    // Warning message during charging
-   if(100!=fc && MainWindow.Warning) {
+   if(100!=per && MainWindow.Warning) {
 	MainWindow.Warning=false;
 	String msg=_lowLevel ? Settings.Default.WarningMS : Settings.Default.WarningCS;
 	// A low warning applies only while discharging and a high warning only while charging; test
 	// forces the message through.
-	bool cond1=(!wave.Charging && _lowLevel);
-	bool cond2=wave.Charging && highLevel;
-	if(cond1 || cond2 || test) {
+	bool dischargingLow=(!wave.Charging && _lowLevel);
+	bool chargingHigh=wave.Charging && highLevel;
+	if(dischargingLow || chargingHigh || test) {
 	 // Read aloud
 	 Readaloud(msg);
 	 // Balloon tip
@@ -559,11 +559,11 @@ void Tray_Exit_Click(object sender,RoutedEventArgs e) {
 
  ///<summary>Battery error display</summary>
  void ErrorIcon() {
-  StockIcon isthdd=new StockIcon();
-  isthdd.Identifier=StockIconIdentifier.Warning;
-  isthdd.Small=false; isthdd.LinkOverlay=false; isthdd.Selected=false;
+  StockIcon stockIcon=new StockIcon();
+  stockIcon.Identifier=StockIconIdentifier.Warning;
+  stockIcon.Small=false; stockIcon.LinkOverlay=false; stockIcon.Selected=false;
 
-  icon.Source=isthdd.Bitmap; icon.Width=icon.Height=32;
+  icon.Source=stockIcon.Bitmap; icon.Width=icon.Height=32;
   this.Width=icon.Width; this.Height=icon.Height;
   wave.Visibility=Visibility.Hidden;
   stop.Visibility=Visibility.Visible;

@@ -36,7 +36,7 @@ namespace BatteryCapa
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public SettingDlg(double pro)
+        public SettingDlg(double progress)
         {
             InitializeComponent();
             Loaded += SettingDlg_Loaded;
@@ -61,7 +61,7 @@ namespace BatteryCapa
             }
             
             // スライダー
-            slider.Value = pro;
+            slider.Value = progress;
 
             // 音声出力ボタン
             App.VTalk.SetPopupMenu(speak, App.TalkList);
@@ -117,9 +117,9 @@ namespace BatteryCapa
         public System.Windows.Controls.Primitives.CustomPopupPlacement[]
         placePopup(Size popupSize, Size targetSize, Point offset)
         {
-            var v = new System.Windows.Controls.Primitives.CustomPopupPlacement
+            var placement = new System.Windows.Controls.Primitives.CustomPopupPlacement
             (new Point(0, 0), System.Windows.Controls.Primitives.PopupPrimaryAxis.Vertical);
-            return new System.Windows.Controls.Primitives.CustomPopupPlacement[] { v };
+            return new System.Windows.Controls.Primitives.CustomPopupPlacement[] { placement };
         }
 
         /// <summary>
@@ -144,8 +144,8 @@ namespace BatteryCapa
             }
 
             bool input = false;
-            var v = FocusManager.GetFocusedElement(this);
-            if (v?.GetType() == typeof(TextBox))
+            var focused = FocusManager.GetFocusedElement(this);
+            if (focused?.GetType() == typeof(TextBox))
             {
                 input = true;
             }
@@ -341,13 +341,13 @@ namespace BatteryCapa
             Progress(val, minWarning, maxWarning);
         }
 
-        private void Progress(int fc, int min, int max)
+        private void Progress(int per, int min, int max)
         {
             MainWindow mw = Application.Current.MainWindow as MainWindow;
             // Above the low bound the preview uses the high warning colour, otherwise the low one;
             // e.g. with min 20, a slider at 20 shows WarningCL and 21 shows WarningCH.
-            Color clCode = (fc > min) ? WarningCH : WarningCL;
-            mw.Progress(fc, min, max, clCode, WaveColor, RingColor, TextColor, true);
+            Color clCode = (per > min) ? WarningCH : WarningCL;
+            mw.Progress(per, min, max, clCode, WaveColor, RingColor, TextColor, true);
         }
 
         /// <summary>
